@@ -1,0 +1,26 @@
+using System;
+using System.Data.SqlClient;
+using System.Web;
+
+namespace LORBEREN.PharmacyReservation.Data
+{
+    class DataAccess
+    {
+        /// <summary>
+        /// Connection string for both the web page and the service.
+        /// </summary>
+        internal static string GetConnectionString()
+        {
+            string strconn;
+            try
+            {
+                strconn = "Data Source=sql.example;Initial Catalog=Apotheke;user=<DB_USER>;password=<DB_PASSWORD>;"; 
+            }
+            catch (Exception e)
+            {
+                throw e;
+            }
+            return strconn;
+        }
+    }
+}
