@@ -14,7 +14,7 @@ namespace LORBEREN.PharmacyReservation.Data
             string strconn;
             try
             {
-                strconn = "Data Source=sql.example;Initial Catalog=Apotheke;user=<DB_USER>;password=<DB_PASSWORD>;"; 
+                strconn = System.Configuration.ConfigurationManager.ConnectionStrings["Apotheke"].ConnectionString;
             }
             catch (Exception e)
             {
