@@ -62,17 +62,16 @@ namespace LORBEREN.PharmacyReservation
                 {
                     // Checksum: add up the positions of the first 11 characters in the 32-symbol
                     // alphabet. The sum mod 32 must equal the position of the 12th character.
-                    int rt = 0;
+                    int sum = 0;
                     for (int i = 0; i < 11; i++)
                     {
                         // IndexOf returns -1 for a character outside the alphabet, including
                         // lowercase, so such a character lowers the sum instead of being rejected.
-                        rt += "ABCDEFGHIJKLMNOPQRSTUVWX89234567".IndexOf(tbERP[i]);
+                        sum += "ABCDEFGHIJKLMNOPQRSTUVWX89234567".IndexOf(tbERP[i]);
                     }
                     // Example: a sum of 40 gives 40 % 32 = 8, so the last character must be the
                     // one at index 8, "I".
-                    int c = rt % 32;
-                    if (c != "ABCDEFGHIJKLMNOPQRSTUVWX89234567".IndexOf(tbERP[11]))
+                    if (sum % 32 != "ABCDEFGHIJKLMNOPQRSTUVWX89234567".IndexOf(tbERP[11]))
                     {
                         message = "Identifikátor je chybný!";
                         // Only a checksum mismatch sets invalidERP. Prefix and length errors leave
