@@ -22,8 +22,7 @@ namespace LORBEREN.PharmacyReservation
             {
                 Assembly assembly = Assembly.GetExecutingAssembly();
                 FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(assembly.Location);
-                string version = fileVersionInfo.FileVersion;
-                return version;
+                return fileVersionInfo.FileVersion;
             }
         }
 

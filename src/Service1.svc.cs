@@ -53,8 +53,7 @@ namespace LORBEREN.PharmacyReservation
             try
             {
                 byte[] decbuff = Convert.FromBase64String(str);
-                string nString = System.Text.Encoding.UTF8.GetString(decbuff);
-                return nString;
+                return System.Text.Encoding.UTF8.GetString(decbuff);
             }
             catch (Exception e)
             {
